@@ -278,7 +278,7 @@ namespace VitalZenConfigurator
                             string file = sr.ReadToEnd();
                             sr.Close();
                             sr.Dispose();
-                            int base_pos = (1000000 - 1) / m_nbPoste * (m_currPoste - 1);
+                            int base_pos = (1000000 - 1) * m_currPoste / m_nbPoste;
                             base_pos += 1;
                             file = file.Replace("Numero_FSE_debut=1", "Numero_FSE_debut=" + base_pos);
 
