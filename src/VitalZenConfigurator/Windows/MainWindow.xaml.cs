@@ -393,8 +393,8 @@ namespace VitalZenConfigurator
 
                 if (File.Exists("c:\\pyxvital\\Pyxnet.ini"))
                 {
-                    string old_pyxvital2 = File.ReadAllText("c:\\pyxvital\\Pyxnet.ini");
-                    File.WriteAllText("c:\\pyxvital\\Pyxnet.ini", old_pyxvital2.Replace("Entry=Wanadoo", ""));
+                    string old_pyxnet = File.ReadAllText("c:\\pyxvital\\Pyxnet.ini");
+                    File.WriteAllText("c:\\pyxvital\\Pyxnet.ini", old_pyxnet.Replace("Entry=Wanadoo", ""));
                 }
 
                 try
