@@ -48,7 +48,7 @@ namespace VitalZenConfigurator
                 InitializeComponent();
 
 
-                System.IO.FileInfo fileInfo = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                FileInfo fileInfo = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 m_installFolder = fileInfo.DirectoryName;
                  m_installFolder = "C:\\Program Files (x86)\\Taltador SAS\\VitalZen\\";
                 string LocationFile = fileInfo.DirectoryName + "\\VitalZenService.exe";
@@ -63,24 +63,24 @@ namespace VitalZenConfigurator
 
                     HttpApi httpApi = new HttpApi();
 
-                    HttpNamespaceManager.Lib.AccessControl.SecurityIdentity identity = null;
+                    SecurityIdentity identity = null;
 
-                    try { identity = HttpNamespaceManager.Lib.AccessControl.SecurityIdentity.SecurityIdentityFromWellKnownSid(WELL_KNOWN_SID_TYPE.WinWorldSid); }
+                    try { identity = SecurityIdentity.SecurityIdentityFromWellKnownSid(WELL_KNOWN_SID_TYPE.WinWorldSid); }
                     catch (Exception){}
 
                     if (identity == null)
                     {
-                        try {identity = HttpNamespaceManager.Lib.AccessControl.SecurityIdentity.SecurityIdentityFromName("Tout le monde"); }
+                        try {identity = SecurityIdentity.SecurityIdentityFromName("Tout le monde"); }
                         catch (Exception) { }
 
                         if (identity == null)
                         {
-                            try {identity = HttpNamespaceManager.Lib.AccessControl.SecurityIdentity.SecurityIdentityFromName("AUTORITE NT\\SERVICE RÉSEAU"); }
+                            try {identity = SecurityIdentity.SecurityIdentityFromName("AUTORITE NT\\SERVICE RÉSEAU"); }
                             catch (Exception) { }
 
                             if (identity == null)
                             {
-                                try {identity = HttpNamespaceManager.Lib.AccessControl.SecurityIdentity.SecurityIdentityFromName("NT Authority\\Network Service"); }
+                                try {identity = SecurityIdentity.SecurityIdentityFromName("NT Authority\\Network Service"); }
                                 catch (Exception) { }
                             }
 
@@ -274,7 +274,7 @@ namespace VitalZenConfigurator
                     {
                         if (File.Exists("c:\\pyxvital\\Pyxvital.ini"))
                         {
-                            StreamReader sr = new StreamReader(File.OpenRead("c:\\pyxvital\\Pyxvital.ini"), System.Text.Encoding.GetEncoding(28591));
+                            StreamReader sr = new StreamReader(File.OpenRead("c:\\pyxvital\\Pyxvital.ini"), Encoding.GetEncoding(28591));
                             string file = sr.ReadToEnd();
                             sr.Close();
                             sr.Dispose();
@@ -286,7 +286,7 @@ namespace VitalZenConfigurator
                             File.Copy("c:\\pyxvital\\Pyxvital.ini", "c:\\pyxvital\\Pyxvital.ini.old");
                             File.Delete("c:\\pyxvital\\Pyxvital.ini");
 
-                            StreamWriter sw = new StreamWriter(File.Create("c:\\pyxvital\\Pyxvital.ini"), System.Text.Encoding.GetEncoding(28591));
+                            StreamWriter sw = new StreamWriter(File.Create("c:\\pyxvital\\Pyxvital.ini"), Encoding.GetEncoding(28591));
                             sw.Write(file);
                             sw.Flush();
                             sw.Close();
