@@ -183,7 +183,7 @@ namespace VitalZenConfigurator
                             FileStream fs = File.Create(m_installFolder + "\\minipyx\\" + archEntry.Name);
 
                             int blocSize = 2048;
-                            byte[] bloc = new byte[2048];
+                            byte[] bloc = new byte[blocSize];
                             while (true)
                             {
                                 blocSize = zipInputStream.Read(bloc, 0, bloc.Length);
@@ -341,7 +341,7 @@ namespace VitalZenConfigurator
                         FileStream fs = File.Create(m_installFolder + "\\pyxsetup\\" + archEntry.Name);
 
                         int blocSize = 2048;
-                        byte[] bloc = new byte[2048];
+                        byte[] bloc = new byte[blocSize];
                         while (true)
                         {
                             blocSize = zipInputStream.Read(bloc, 0, bloc.Length);
